@@ -44,7 +44,7 @@ namespace NickBetterTrainingMode
                                                   "Choose which button to spam when the CPU is level 3. The options are: Strong, Light, Jump, Jump (Air), None");
             // Subscribed before patching so edits made while the game runs are picked up.
             cf.SettingChanged += OnConfigSettingChanged;
-            Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly());
+            new Harmony(PluginInfo.PLUGIN_GUID).PatchAll(Assembly.GetExecutingAssembly());
         }
 
         private static void OnConfigSettingChanged(object sender, EventArgs args)
