@@ -29,7 +29,7 @@ namespace UnityEngine
 
         public override bool Equals(object obj) => obj is Vector2 other && this == other;
         public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => $"({x:0.##}, {y:0.##})";
+        public override string ToString() => $"({x + 0f:0.##}, {y + 0f:0.##})";
     }
 
     public class Object
