@@ -107,14 +107,15 @@ namespace BepInEx.Configuration
     {
         private readonly string path;
         private readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
-        private Dictionary<(string, string), string> fileValues = new Dictionary<(string, string), string>();
+        // The values in the file as last read, by section and key.
+        private Dictionary<(string, string), string> fileValues;
 
         public event EventHandler SettingChanged;
 
         public ConfigFile(string path)
         {
             this.path = path;
-            Read();
+            fileValues = Read();
         }
 
         /// <summary>
@@ -124,31 +125,50 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description = null)
         {
             ConfigEntry<T> entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
-            if (fileValues.TryGetValue((section, key), out string text))
-            {
-                entry.Load(text);
-            }
             entries.Add(entry);
+            LoadFromFile(entry);
             Save();
             return entry;
         }
 
         /// <summary>
-        /// Reads the file again into the entries bound from it.
+        /// Reads the file again into the entries whose keys are in it.
         /// </summary>
         public void Reload()
         {
-            Read();
-            foreach (ConfigEntryBase entry in entries)
+            fileValues = Read();
+            entries.ForEach(LoadFromFile);
+        }
+
+        private void LoadFromFile(ConfigEntryBase entry)
+        {
+            if (fileValues.TryGetValue((entry.section, entry.key), out string text))
             {
-                if (fileValues.TryGetValue((entry.section, entry.key), out string text))
-                {
-                    entry.Load(text);
-                }
+                entry.Load(text);
             }
         }
 
-        public void Save()
+        private Dictionary<(string, string), string> Read()
+        {
+            Dictionary<(string, string), string> values = new Dictionary<(string, string), string>();
+            string section = "";
+            foreach (string rawLine in File.Exists(path) ? File.ReadAllLines(path) : new string[0])
+            {
+                string line = rawLine.Trim();
+                int equals = line.IndexOf('=');
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                {
+                    section = line.Substring(1, line.Length - 2).Trim();
+                }
+                else if (!line.StartsWith("#") && equals > 0)
+                {
+                    values[(section, line.Substring(0, equals).Trim())] = line.Substring(equals + 1).Trim();
+                }
+            }
+            return values;
+        }
+
+        internal void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (StreamWriter writer = new StreamWriter(path))
@@ -176,29 +196,6 @@ namespace BepInEx.Configuration
         internal void OnSettingChanged()
         {
             SettingChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        private void Read()
-        {
-            fileValues = new Dictionary<(string, string), string>();
-            if (!File.Exists(path))
-            {
-                return;
-            }
-            string section = "";
-            foreach (string rawLine in File.ReadAllLines(path))
-            {
-                string line = rawLine.Trim();
-                int equals = line.IndexOf('=');
-                if (line.StartsWith("[") && line.EndsWith("]"))
-                {
-                    section = line.Substring(1, line.Length - 2).Trim();
-                }
-                else if (!line.StartsWith("#") && equals > 0)
-                {
-                    fileValues[(section, line.Substring(0, equals).Trim())] = line.Substring(equals + 1).Trim();
-                }
-            }
         }
     }
 }

@@ -227,13 +227,11 @@ namespace Nick
             public bool Jump;
         }
 
-        public readonly int index;
+        // The host hands the controller its CPU.
         public GameAgentCPU cpu;
 
         public ComputerController(int idx)
         {
-            index = idx;
-            type = "CPU";
         }
 
         public override void PollIntoState(ref GameInputState sis)
