@@ -64,22 +64,22 @@ namespace NickBetterTrainingMode.Patches
                 if (jumpVelFrame != Vector2.zero)
                 {
                     if (jumpVelFrame.y >= 0f &&
-                        (bool)__instance.InvokeMethod("CheckStage", (object)curQuad.top, (object)(curQuad.top + jumpVelFrame), (object)StageLine.WallType.Up))
+                        (bool)__instance.InvokeMethod("CheckStage", curQuad.top, curQuad.top + jumpVelFrame, StageLine.WallType.Up))
                     {
                         willHitStage = true;
                     }
                     if (jumpVelFrame.y <= 0f &&
-                        (bool)__instance.InvokeMethod("CheckStage", (object)curQuad.bottom, (object)(curQuad.bottom + jumpVelFrame), (object)StageLine.WallType.Down))
+                        (bool)__instance.InvokeMethod("CheckStage", curQuad.bottom, curQuad.bottom + jumpVelFrame, StageLine.WallType.Down))
                     {
                         willHitStage = true;
                     }
                     if (jumpVelFrame.x >= 0f &&
-                        (bool)__instance.InvokeMethod("CheckStage", (object)curQuad.right, (object)(curQuad.right + jumpVelFrame), (object)StageLine.WallType.Right))
+                        (bool)__instance.InvokeMethod("CheckStage", curQuad.right, curQuad.right + jumpVelFrame, StageLine.WallType.Right))
                     {
                         willHitStage = true;
                     }
                     if (jumpVelFrame.x <= 0f &&
-                        (bool)__instance.InvokeMethod("CheckStage", (object)curQuad.left, (object)(curQuad.left + jumpVelFrame), (object)StageLine.WallType.Left))
+                        (bool)__instance.InvokeMethod("CheckStage", curQuad.left, curQuad.left + jumpVelFrame, StageLine.WallType.Left))
                     {
                         willHitStage = true;
                     }
@@ -159,7 +159,7 @@ namespace NickBetterTrainingMode.Patches
         {
             tryGetControls(__instance);
             // Guard is only forced on the ground; in the air the game's own behaviour continues.
-            if (TrainingUI_SetCPULevel.forceGuard && (bool)__instance.GetPrivateField<bool>("meGrounded"))
+            if (TrainingUI_SetCPULevel.forceGuard && __instance.GetPrivateField<bool>("meGrounded"))
             {
                 ComputerController.State state = (ComputerController.State)__instance.InvokeMethod("ExecuteBlankApproach");
                 state.Defend = true;
@@ -182,7 +182,7 @@ namespace NickBetterTrainingMode.Patches
                     state.Jump = isPressed;
                 }
                 else if (Plugin.Instance.buttonSpam.Value.Equals("Jump (Air)")
-                        && !(bool)__instance.GetPrivateField<bool>("meGrounded"))
+                        && !__instance.GetPrivateField<bool>("meGrounded"))
                 {
                     state.Jump = isPressed;
                 }
@@ -285,7 +285,7 @@ namespace NickBetterTrainingMode.Patches
             }
             // Reapplies the level through the patched setter, so the override flags match the
             // dummy's real level.
-            __instance.InvokeMethod("SetCPULevel", (object)skillLevel);
+            __instance.InvokeMethod("SetCPULevel", skillLevel);
         }
     }
 
