@@ -31,7 +31,6 @@ namespace NickBetterTrainingMode
                 return;
             }
 
-            ConfigFile cf = Config;
             cpuTechs = Config.Bind("Options", "CPU always techs",
                                                true);
             comboConfirm = Config.Bind("Options", "Sound effect plays when enemy is hit during hitstun",
@@ -43,7 +42,7 @@ namespace NickBetterTrainingMode
                                                   "Strong",
                                                   "Choose which button to spam when the CPU is level 3. The options are: Strong, Light, Jump, Jump (Air), None");
             // Subscribed before patching so edits made while the game runs are picked up.
-            cf.SettingChanged += OnConfigSettingChanged;
+            Config.SettingChanged += OnConfigSettingChanged;
             new Harmony(PluginInfo.PLUGIN_GUID).PatchAll(Assembly.GetExecutingAssembly());
         }
 

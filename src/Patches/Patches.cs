@@ -121,10 +121,9 @@ namespace NickBetterTrainingMode.Patches
                 state.Joystick = (TrainingUI_SetCPULevel.forcedDi == TrainingUI_SetCPULevel.ForcedDi.DiLeftAndUp ||
                                   TrainingUI_SetCPULevel.forcedDi == TrainingUI_SetCPULevel.ForcedDi.DiLeftAndDown)
                                             ? state.Joystick : -state.Joystick;
-                Vector2 v_up = Vector2.up;
                 state.Joystick += (TrainingUI_SetCPULevel.forcedDi == TrainingUI_SetCPULevel.ForcedDi.DiLeftAndUp ||
                                   TrainingUI_SetCPULevel.forcedDi == TrainingUI_SetCPULevel.ForcedDi.DiRightAndUp)
-                                             ? v_up : -v_up;
+                                             ? Vector2.up : -Vector2.up;
                 // For Random, the diagonal built above is always (1,-1) because Random matches
                 // none of the named cases. The three outcomes are therefore (1,-1), no input, or
                 // (-1,1).
@@ -269,11 +268,10 @@ namespace NickBetterTrainingMode.Patches
             TrainingUI_SetCPULevel.resetState();
             Plugin.LogDebug("TrainingUI_Prepare: hooked");
             GameInstance context = __instance.GetPrivateField<GameInstance>("context");
-            int index = 0;
             int skillLevel = 0;
             // The last CPU found among player slots 0 to 3 wins. With no CPU, level 0 is applied,
             // which turns on human mode.
-            for (index = 0; index < 4; index++)
+            for (int index = 0; index < 4; index++)
             {
                 GameAgent gameAgent;
                 if (context.GetAgentFromPlayerIndex(index, out gameAgent) &&
