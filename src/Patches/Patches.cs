@@ -25,7 +25,7 @@ namespace NickBetterTrainingMode.Patches
                 // dummy was in when the hit landed.
                 GameAgentStateMachine statemachine = ___agent.GetPrivateField<GameAgentStateMachine>("statemachine");
                 int currentStateId = statemachine.CurrentStateId;
-                if (isTraining && Plugin.Instance.comboConfirm.Value && msg.hurts > 0)
+                if (msg.hurts > 0)
                 {
                     if (currentStateId == 94 || currentStateId == 241)
                     {
